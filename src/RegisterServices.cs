@@ -67,6 +67,8 @@ public static class RegisterServices
 
       GestIpgRuntimeSettings gestIpgSettings = new(appUid);
       services.AddSingleton(gestIpgSettings);
+      services.Configure<GestIpgSettings>(configuration.GetSection("GestIpg"));
+      services.AddSingleton<System.IO.Abstractions.IFileSystem, System.IO.Abstractions.FileSystem>();
 
       logger.LogInformation("Services : Register DBSettingsStore");
       services.RegisterDBSettingsStore();
