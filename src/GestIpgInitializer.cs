@@ -92,7 +92,11 @@ namespace Lordaren.Apps.GestIpg.Startup
                 // 5 tries, the wait lasts about 25 seconds at most before failing.
                 await WaitForApi(5000, 5);
                 UpdateCheckResponse updateResponse = await CheckForUpdate();
-                _ = updateResponse.NeedsUpdate;
+                // Outside tester mode a needed update stops the start: no start token was applied.
+                if (updateResponse.NeedsUpdate && !_settings.IsRunningAppTesteur)
+                {
+                    ApplicationInitException.Throw($"Une mise à jour de l'application <{_settings.Application.Code}> est nécessaire.");
+                }
                 await InitUserAsync(null);
                 await InitDbStore();
             }
@@ -232,7 +236,8 @@ namespace Lordaren.Apps.GestIpg.Startup
             // A null or empty override means the Windows session user is used. Both sources are
             // upper-cased so the login name has one form.
             bool isRealUser = string.IsNullOrEmpty(userOverride);
-            string currentUser = WindowsIdentity.GetCurrent().Name.ToUpperInvariant();
+            using WindowsIdentity windowsIdentity = WindowsIdentity.GetCurrent();
+            string currentUser = windowsIdentity.Name.ToUpperInvariant();
 
             if (isRealUser)
             {

@@ -90,13 +90,14 @@ public sealed class InitializationTests : IDisposable
     }
 
     [Fact]
-    public async Task InitializeAsync_PendingUpdate_SkipsTheStartTokenOutsideTesterMode()
+    public async Task InitializeAsync_PendingUpdate_StopsBeforeSignInOutsideTesterMode()
     {
         string release = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
         File.WriteAllText(Path.Combine(release, "Lordaren.Apps.GestIpg.exe"), "new release");
 
         IHost host = Start(Data(Login, Databases), release);
-        await Assert.ThrowsAsync<ApplicationInitException>(() => Initialize(host));
+        var error = await Assert.ThrowsAsync<ApplicationInitException>(() => Initialize(host));
+        Assert.Equal($"Une mise à jour de l'application <{AppCode}> est nécessaire.", error.Message);
         Assert.Null(Settings(host).AdGenericPassword);
 
         IHost tester = Start(Data(Login, Databases), release, appTesteurOverrides: new object());
