@@ -189,14 +189,14 @@ namespace Lordaren.Apps.GestIpg.Startup
 
             IDirectoryInfo exeLocation = _settings.Application.ExeInfo.Location;
 
-            var temp = UpdateHelper.ListApplicationFiles(exeLocation);
+            var applicationFiles = UpdateHelper.ListApplicationFiles(exeLocation);
 
             string appCode = _settings.Application.Code;
             Guid requestId = Guid.NewGuid();
             JwtApiClient apiClient = NewApiClient();
             // The request id is new for each check and serves as the decryption key of the
             // returned start token. The token only opens with the id of the same request.
-            UpdateCheckRequest request = new(appCode, NeedFiles: false, requestId, _mapper.MapList<ApplicationFileDto>(temp));
+            UpdateCheckRequest request = new(appCode, NeedFiles: false, requestId, _mapper.MapList<ApplicationFileDto>(applicationFiles));
 
             ApiJsonResponse<UpdateCheckResponse> result = await apiClient.RequestSingleAsync<UpdateCheckRequest, UpdateCheckResponse>(_apiCallBuilder.Update.Check(request),
                 onError: (ApiError onError) => ApplicationInitException.Throw(onError, "CheckUpdate"));
