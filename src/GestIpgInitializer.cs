@@ -199,7 +199,7 @@ namespace Lordaren.Apps.GestIpg.Startup
             UpdateCheckRequest request = new(appCode, NeedFiles: false, requestId, _mapper.MapList<ApplicationFileDto>(applicationFiles));
 
             ApiJsonResponse<UpdateCheckResponse> result = await apiClient.RequestSingleAsync<UpdateCheckRequest, UpdateCheckResponse>(_apiCallBuilder.Update.Check(request),
-                onError: (ApiError onError) => ApplicationInitException.Throw(onError, "CheckUpdate"));
+                onError: (ApiError apiError) => ApplicationInitException.Throw(apiError, "CheckUpdate"));
 
             UpdateCheckResponse updateResponse = result.Data;
 
@@ -251,7 +251,7 @@ namespace Lordaren.Apps.GestIpg.Startup
 
             LoginRequest loginRequest = new(_settings.Application.Code, currentUser, _settings.AdGenericPassword);
             await apiClient.LogInAsync(_apiCallBuilder.Auth.Login(loginRequest),
-                onError: (ApiError onError) => ApplicationInitException.Throw(onError, "User Login"));
+                onError: (ApiError apiError) => ApplicationInitException.Throw(apiError, "User Login"));
 
             // Login errors already throw through onError. This check covers a call that returns
             // without error but leaves the client logged out.
@@ -271,12 +271,12 @@ namespace Lordaren.Apps.GestIpg.Startup
             UserId userId = new(int.Parse(userIdString!));
 
             ApiJsonResponse<UserResponse> userResponse = await apiClient.RequestSingleAsync<UserResponse>(_apiCallBuilder.Auth.Users.GetById(userId),
-              onError: (ApiError onError) => ApplicationInitException.Throw(onError, "GetUserById"));
+              onError: (ApiError apiError) => ApplicationInitException.Throw(apiError, "GetUserById"));
 
             var user = _mapper.Map<User>(userResponse.Data);
 
             ApiJsonResponse<System.Collections.Generic.IReadOnlyCollection<PermissionResponse>> response = await apiClient.RequestManyAsync<PermissionResponse>(_apiCallBuilder.Auth.Permissions.GetAllByUserAndApp(userId, _settings.Application.Id),
-              onError: (ApiError onError) => ApplicationInitException.Throw(onError, "GetUserPermissions"));
+              onError: (ApiError apiError) => ApplicationInitException.Throw(apiError, "GetUserPermissions"));
 
             var permissions = _mapper.MapList<Permission>(response.Data);
             GallaTor.Domain.Authorization.PermissionSet permissionSet = new();
