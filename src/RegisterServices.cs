@@ -65,8 +65,8 @@ public static class RegisterServices
       // settings.
       string? appUid = configuration.GetValue<string?>("GestIpg:Uid");
 
-      GestIpgRuntimeSettings gestIpgSettings = new(appUid);
-      services.AddSingleton(gestIpgSettings);
+      GestIpgRuntimeSettings runtimeSettings = new(appUid);
+      services.AddSingleton(runtimeSettings);
       services.Configure<GestIpgSettings>(configuration.GetSection("GestIpg"));
       services.AddSingleton<System.IO.Abstractions.IFileSystem, System.IO.Abstractions.FileSystem>();
 
