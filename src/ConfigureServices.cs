@@ -38,8 +38,7 @@ namespace Lordaren.Apps.GestIpg.Startup
             GestIpgRuntimeSettings settings = serviceProvider.GetRequiredService<GestIpgRuntimeSettings>();
             // Tester mode depends only on whether overrides were passed. Their content is not read
             // here.
-            bool isRunningAppTesteur = appTesteurOverrides != null;
-            settings.IsRunningAppTesteur = isRunningAppTesteur;
+            settings.IsRunningAppTesteur = appTesteurOverrides != null;
 
             string exeDirectory = settings.Application.ExeInfo.Location.FullName;
             // The models directory is resolved against the executable's folder. An absolute

@@ -60,7 +60,7 @@ public static class RegisterServices
       logger.LogInformation("Begin registering 'GestIpg' services");
 
       // This service needs to be set up before RegisterDBSettingsStore is called
-      logger.LogInformation($"Services : Register GestIPG Runtime Settings");
+      logger.LogInformation("Services : Register GestIPG Runtime Settings");
       // A missing "GestIpg:Uid" key yields null, which is passed through unchanged to the runtime
       // settings.
       string? appUid = configuration.GetValue<string?>("GestIpg:Uid");
